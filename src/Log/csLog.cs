@@ -128,7 +128,7 @@ namespace Log
                     mailMessage.Attachments.Add(attachment);
                 }
 
-                SmtpClient smtpClient = new SmtpClient("smtp.gmail.com");
+                SmtpClient smtpClient = new SmtpClient(ConfigurationSettings.AppSettings["smtp_host"] ?? "smtp.gmail.com");
                 smtpClient.UseDefaultCredentials = false;
                 smtpClient.Credentials = new System.Net.NetworkCredential(_user, _password);
                 smtpClient.EnableSsl = true;
