@@ -124,8 +124,7 @@ namespace Log
                     MemoryStream ms = new MemoryStream();
                     _captura.Save(ms, ImageFormat.Jpeg);
                     ms.Seek(0, SeekOrigin.Begin);
-                    Attachment attachment = new Attachment(ms, "Captura de pantalla.Jpeg");
-                    mailMessage.Attachments.Add(attachment);
+                    mailMessage.Attachments.Add(new Attachment(ms, "Captura de pantalla.Jpeg"));
                 }
 
                 SmtpClient smtpClient = new SmtpClient(ConfigurationSettings.AppSettings["smtp_host"] ?? "smtp.gmail.com");
